@@ -45,7 +45,7 @@ namespace FitnessSyncerUploaderMac
 		/// expanded.
 		/// </summary>
 		public static String getDefaultPath() {
-			String userFolderPath = Environment.GetFolderPath (Environment.SpecialFolder.Personal);
+			String userFolderPath = Environment.GetFolderPath (Environment.SpecialFolder.UserProfile);
 			String path = Path.Combine(userFolderPath, "Library", "FitnessSyncerUploader");
 			if (!path.EndsWith ("/")) {
 				path += "/";
