@@ -8,9 +8,7 @@ namespace FitnessSyncerLibrary
 
 	public class FitnessSyncerAPI
 	{
-		/// <summary>
-		/// Raised for each new token obtained, at sign-in and at renewal.
-		/// </summary>
+		// Raised for each new token obtained, at sign-in and at renewal.
 		public event TokenChanged tokenChanged;
 
 		private string baseUrl;
@@ -20,17 +18,13 @@ namespace FitnessSyncerLibrary
 		}
 
 		public ClientToken createClientToken(string email, string password, string applicationToken, string applicationTokenSecret) {
-			return this.requestToken(new Dictionary<string, string> {
-				{ "grant_type", "password" }, { "username", email }, { "password", password },
-				{ "client_id", applicationToken }, { "client_secret", applicationTokenSecret }
-			});
+			return this.requestToken(new Dictionary<string, string> { { "grant_type", "password" }, { "username", email }, { "password", password },
+				{ "client_id", applicationToken }, { "client_secret", applicationTokenSecret } });
 		}
 
 		public ClientToken refreshClientToken(string refreshToken, string applicationToken, string applicationTokenSecret, string redirect) {
-			return this.requestToken(new Dictionary<string, string> {
-				{ "grant_type", "refresh_token" }, { "refresh_token", refreshToken },
-				{ "client_id", applicationToken }, { "client_secret", applicationTokenSecret }, { "redirect_uri", redirect }
-			});
+			return this.requestToken(new Dictionary<string, string> { { "grant_type", "refresh_token" }, { "refresh_token", refreshToken },
+				{ "client_id", applicationToken }, { "client_secret", applicationTokenSecret }, { "redirect_uri", redirect } });
 		}
 
 		private ClientToken requestToken(Dictionary<string, string> form) {

@@ -35,15 +35,11 @@ namespace FitnessSyncerLibrary
 			this.baseUrl = baseUrl;
 			this.extensions = extensions;
 			// A sign-in or a renewal elsewhere takes effect here at once.
-			api.tokenChanged += delegate(ClientToken newToken) {
-				this.token = newToken;
-			};
+			api.tokenChanged += delegate(ClientToken newToken) { this.token = newToken; };
 			if (File.Exists(queueFile)) {
 				this.queue.AddRange(File.ReadAllLines(queueFile));
 			}
-			Thread thread = new Thread(this.run);
-			thread.IsBackground = true;
-			thread.Start();
+			new Thread(this.run) { IsBackground = true }.Start();
 		}
 
 		public void addFile(string file) {
@@ -51,7 +47,6 @@ namespace FitnessSyncerLibrary
 				if (!this.extensions.Contains(Path.GetExtension(file).TrimStart('.').ToLower()) || this.queue.Contains(file)) {
 					return;
 				}
-				log.Info("Queueing " + file);
 				this.queue.Add(file);
 				this.saveQueue();
 				Monitor.Pulse(this.queue);
@@ -107,7 +102,6 @@ namespace FitnessSyncerLibrary
 			try {
 				return this.send(file);
 			} catch (HttpRequestException e) when (e.StatusCode == HttpStatusCode.Unauthorized) {
-				log.Info("Access token refused; renewing it");
 				this.token = this.refreshToken.refresh(this.token);
 				return this.send(file);
 			}

@@ -7,7 +7,7 @@ namespace FitnessSyncerLibrary
 {
 	/// <summary>
 	/// Every request of the library goes through here. The setting ACTIVITYLOG_URL, when set, replaces
-	/// the scheme, host and port of each request URL; path and query stay.
+	/// the scheme, host and port of each request URL.
 	/// </summary>
 	public static class WebServiceQuery
 	{
@@ -17,34 +17,22 @@ namespace FitnessSyncerLibrary
 			return makeRequest(HttpMethod.Get, url, null, null);
 		}
 
-		/// <summary>
-		/// Returns the body; a refused request throws an HttpRequestException with its status code.
-		/// </summary>
+		// A refused request throws an HttpRequestException that holds the status code.
 		public static string makeRequest(HttpMethod method, string url, HttpContent content, string accessToken) {
-			HttpRequestMessage request = new HttpRequestMessage(method, redirect(url));
-			request.Content = content;
-			if (accessToken != null) {
-				request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+			HttpRequestMessage request = new HttpRequestMessage(method, url);
+			string setting = Environment.GetEnvironmentVariable("ACTIVITYLOG_URL");
+			if (!string.IsNullOrEmpty(setting)) {
+				Uri target = new Uri(setting);
+				request.RequestUri = new UriBuilder(url) { Scheme = target.Scheme, Host = target.Host, Port = target.Port }.Uri;
 			}
+			request.Content = content;
+			request.Headers.Authorization = accessToken == null ? null : new AuthenticationHeaderValue("Bearer", accessToken);
 			HttpResponseMessage response = client.Send(request);
 			string body = new StreamReader(response.Content.ReadAsStream()).ReadToEnd();
 			if (!response.IsSuccessStatusCode) {
-				throw new HttpRequestException(url + ": " + (int)response.StatusCode + " " + body, null, response.StatusCode);
+				throw new HttpRequestException(url + ": " + body, null, response.StatusCode);
 			}
 			return body;
-		}
-
-		private static Uri redirect(string url) {
-			string setting = Environment.GetEnvironmentVariable("ACTIVITYLOG_URL");
-			if (string.IsNullOrEmpty(setting)) {
-				return new Uri(url);
-			}
-			Uri target = new Uri(setting);
-			UriBuilder builder = new UriBuilder(url);
-			builder.Scheme = target.Scheme;
-			builder.Host = target.Host;
-			builder.Port = target.Port;
-			return builder.Uri;
 		}
 	}
 }

@@ -4,9 +4,7 @@ using System.Net.Sockets;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>
-/// A program of the repository started as the README starts it, its printed lines gathered.
-/// </summary>
+// A program of the repository started as the README starts it, its printed lines gathered.
 public class Run : IDisposable
 {
 	public string folder = Directory.CreateTempSubdirectory().FullName;
@@ -32,9 +30,7 @@ public class Run : IDisposable
 		this.process.BeginOutputReadLine();
 	}
 
-	/// <summary>
-	/// The server stand-in on 127.0.0.1, with the account me@example.com:secret, storing in its folder.
-	/// </summary>
+	// The server stand-in on a free port of 127.0.0.1, with an account, storing in its folder.
 	public static Run server(string arguments = "") {
 		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
@@ -46,11 +42,9 @@ public class Run : IDisposable
 		return server;
 	}
 
-	public void send(string line) => this.process.StandardInput.WriteLine(line);
+	public void send(params string[] lines) => this.process.StandardInput.Write(string.Join("\n", lines) + "\n");
 
-	/// <summary>
-	/// The nth line that contains text; it fails when the program ends without it.
-	/// </summary>
+	// The nth line that contains text; it fails when the program ends without it.
 	public string waitFor(string text, int nth = 1) {
 		lock (this.lines) {
 			while (this.lines.Count(line => line.Contains(text)) < nth) {
@@ -62,9 +56,7 @@ public class Run : IDisposable
 		}
 	}
 
-	/// <summary>
-	/// An outlet's state, as the command show prints it.
-	/// </summary>
+	// An outlet's state, as the command show prints it.
 	public string show(string outlet) {
 		this.send("show");
 		return this.waitFor(outlet + ": ", ++this.shows);

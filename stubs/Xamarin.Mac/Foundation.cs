@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Mac's Foundation, which can't be had off a Mac: headless, only the members that
-// the program calls. AppKit.cs holds the rest.
+// Stand-in for Xamarin.Mac's Foundation, which can't be had off a Mac: headless, only what the program
+// calls. AppKit.cs holds the rest.
 using System.Xml.Linq;
 
 namespace Foundation
@@ -19,13 +19,15 @@ namespace Foundation
 	public class OutletAttribute : Attribute { }
 	public class NSCoder { }
 	public class NSNotification : NSObject { }
+	public class NSDate : NSObject
+	{
+		public static NSDate Now => new NSDate { Title = DateTime.Now.ToString("u") };
+	}
 
 	public class NSObject : IDisposable
 	{
-		/// <summary>
-		/// The title or text that the nib gives, or that the program sets where AppKit has one.
-		/// </summary>
-		public string Title { get; set; }
+		// The title or text that the nib gives, or that the program sets where AppKit has one.
+		public string Title;
 
 		public virtual void AwakeFromNib() { }
 		public void Dispose() { }
@@ -44,24 +46,17 @@ namespace Foundation
 		public string Path => new Uri(this.Title).LocalPath;
 	}
 
-	public class NSDate : NSObject
-	{
-		public static NSDate Now => new NSDate { Title = DateTime.Now.ToString("u") };
-	}
-
 	public class NSThread
 	{
 		public static void Exit() => Environment.Exit(0);
 	}
 
-	/// <summary>
-	/// The program's folder stands for the bundle: Info.plist beside it, the rest in Resources/.
-	/// </summary>
+	// The program's folder stands for the bundle: Info.plist beside it, the rest in Resources/.
 	public class NSBundle
 	{
 		public static NSBundle MainBundle = new NSBundle();
 
-		public string ResourcePath => Path.Combine(AppContext.BaseDirectory, "Resources");
+		public string ResourcePath => AppContext.BaseDirectory + "Resources";
 
 		public NSObject ObjectForInfoDictionary(string key) {
 			XElement element = XDocument.Load(AppContext.BaseDirectory + "Info.plist").Descendants("key").FirstOrDefault(k => k.Value == key);
@@ -72,10 +67,8 @@ namespace Foundation
 	public class NSUserNotification : NSObject
 	{
 		public static string NSUserNotificationDefaultSoundName = "default";
-
-		public string InformativeText { get; set; }
-		public NSDate DeliveryDate { get; set; }
-		public string SoundName { get; set; }
+		public string InformativeText, SoundName;
+		public NSDate DeliveryDate;
 	}
 
 	public class UNCDidActivateNotificationEventArgs : EventArgs
@@ -83,15 +76,12 @@ namespace Foundation
 		public NSUserNotification Notification;
 	}
 
-	/// <summary>
-	/// Prints each notification delivered; the command "notification" clicks the last one.
-	/// </summary>
+	// Prints each notification delivered; the command "notification" clicks the last one.
 	public class NSUserNotificationCenter : NSObject
 	{
 		public static NSUserNotificationCenter DefaultUserNotificationCenter = new NSUserNotificationCenter();
-
 		public event EventHandler<UNCDidActivateNotificationEventArgs> DidActivateNotification;
-		public Func<NSUserNotificationCenter, NSUserNotification, bool> ShouldPresentNotification { get; set; }
+		public Func<NSUserNotificationCenter, NSUserNotification, bool> ShouldPresentNotification;
 		private NSUserNotification last;
 
 		public void ScheduleNotification(NSUserNotification notification) {

@@ -10,11 +10,9 @@ namespace AppKit
 		// Every outlet set so far, by its property name, for the commands of NSApplication.Main.
 		internal static Dictionary<string, NSObject> outlets = new Dictionary<string, NSObject>();
 
-		/// <summary>
-		/// Each element with an id becomes its customClass (the class with that [Register] name, made
-		/// through its NSCoder constructor where it has one) or the AppKit class for the element; File's
-		/// Owner is owner. Then outlets are set, terminate: quits, and each object, owner last, awakes.
-		/// </summary>
+		// Each element with an id becomes its customClass (the class with that [Register] name, made
+		// through its NSCoder constructor where it has one) or the AppKit class for the element; File's
+		// Owner is owner. Then outlets are set, terminate: quits, and each object, owner last, awakes.
 		internal static void load(string name, NSObject owner) {
 			XDocument document = XDocument.Load(Path.Combine(NSBundle.MainBundle.ResourcePath, name + ".xib"));
 			Dictionary<string, NSObject> objects = new Dictionary<string, NSObject>();
