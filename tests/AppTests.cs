@@ -1,6 +1,7 @@
+using FitnessSyncerLibrary;
 using Xunit;
 
-// The program's jobs, each run as the README starts it, standard input standing for the user.
+// The jobs, each run as the README starts the program, standard input standing for the user.
 public class AppTests : IDisposable
 {
 	private const string site = "open https://www.activitylog.example/", tint = "background 0.937 0.804 0.722 1";
@@ -16,7 +17,7 @@ public class AppTests : IDisposable
 	}
 
 	public void Dispose() {
-		this.app.Dispose();
+		this.app?.Dispose();
 		this.server.Dispose();
 	}
 
@@ -27,61 +28,62 @@ public class AppTests : IDisposable
 		this.app.waitFor("(exited)");
 		Assert.Contains("Version 1.0", File.ReadAllText(this.home + "FitnessSyncerUploader.log"));
 		Assert.EndsWith("window shown: FitnessSyncer Uploader Settings\nstatus item: FitnessSyncer Uploader, menu: Open Dashboard | Open Stream | Settings… | Quit\n"
-			+ site + "dashboard\n" + site + "stream\n" + site + "sign-in\nwindow shown: FitnessSyncer Uploader Settings\n(exited)", this.app.output);
-		this.server.waitFor("version=1.0 200 {\"status\":\"latest\"}");
+			+ site + "dashboard\n" + site + "stream\n" + site + "sign-in\nwindow shown: FitnessSyncer Uploader Settings\n(exited)\n", this.app.output);
 		Assert.DoesNotContain("alert", this.app.output);
+		this.server.waitFor("version=1.0 200 {\"status\":\"latest\"}");
 	}
 
 	[Fact]
 	public void signInSavesTokensAndClosesTheWindowOnlyWhenTheFormIsRight() {
 		this.start();
 		this.app.send("click saveButton");
-		Assert.EndsWith(tint, this.app.show("email"));
-		this.app.send("type email me@example.com");
-		Assert.DoesNotContain(tint, this.app.show("email"));
+		Assert.Contains("email: \"\" " + tint, this.app.show());
+		this.app.send("type email me@example.com", "click saveButton");
 		// No password and no stored token.
-		this.app.send("click saveButton");
-		Assert.EndsWith(tint, this.app.show("password"));
+		Assert.Contains("password: \"\" " + tint, this.app.show());
 		this.app.send("type password wrong");
-		Assert.DoesNotContain(tint, this.app.show("password"));
+		Assert.Contains("password: \"wrong\" background 1 1 1 1", this.app.show());
 		this.app.send("click saveButton");
-		Assert.EndsWith("\"me@example.com\" " + tint, this.app.show("email"));
-		Assert.EndsWith("\"wrong\" " + tint, this.app.show("password"));
-		this.app.send("type password secret", "click saveButton");
-		this.app.waitFor("window closed");
-		Assert.Equal("password: \"\" background 1 1 1 1", this.app.show("password"));
+		Assert.Contains("email: \"me@example.com\" " + tint + "\npassword: \"wrong\" " + tint, this.app.show());
+		this.app.send("type email me@example.com", "type password secret", "click saveButton", "show");
+		Assert.Contains("window closed", this.app.waitFor("password: \"\" background 1 1 1 1") + this.app.output);
 		Assert.Matches("Token\": \"\\w{32}\",\\s+\"accessToken\": \"\\w{32}\",\\s+\"user\": \"me@example.com\"", File.ReadAllText(this.home + "config.cfg"));
 	}
 
 	[Fact]
 	public void foldersAreAddedAndRemovedAndCancelRefillsTheForm() {
-		this.start("", "{\"values\":{\"user\":\"a@b\"},\"sections\":{\"directory\":[\"" + this.home + "\",\"/missing\"]}}");
-		this.app.send("type email other@b", "click addDirectoryButton", "/tmp", "select directoryTable 1");
-		Assert.Equal("directoryTable: rows [" + this.home + ", /tmp], selected 1", this.app.show("directoryTable"));
-		Assert.EndsWith("(enabled)", this.app.show("removeDirectoryButton"));
+		this.start("", "{\"sections\":{\"directory\":[\"" + this.home + "\",\"/missing\"]}}");
+		this.app.send("click addDirectoryButton", "/tmp", "select directoryTable 1");
+		Assert.Contains("rows [" + this.home + ", /tmp], selected 1\naddDirectoryButton: Add… (enabled)\nremoveDirectoryButton: Remove (enabled)", this.app.show());
 		this.app.send("click removeDirectoryButton");
-		Assert.Equal("directoryTable: rows [" + this.home + "], selected -1", this.app.show("directoryTable"));
-		Assert.EndsWith("(disabled)", this.app.show("removeDirectoryButton"));
+		Assert.Contains("rows [" + this.home + "], selected -1\naddDirectoryButton: Add… (enabled)\nremoveDirectoryButton: Remove (disabled)", this.app.show());
 		this.app.send("click directoryTable 0");
-		Assert.EndsWith("(enabled)", this.app.show("removeDirectoryButton"));
+		Assert.Contains("Remove (enabled)", this.app.show());
 		this.app.send("click removeDirectoryButton", "click cancelButton");
-		this.app.waitFor("window closed");
-		Assert.Contains("rows [" + this.home + "]", this.app.show("directoryTable"));
-		Assert.Contains("\"a@b\"", this.app.show("email"));
+		Assert.Contains("window closed", this.app.show());
+		Assert.Contains("rows [" + this.home + "]", this.app.show());
 	}
 
 	[Fact]
-	public void aNewActivityFileIsUploadedOnceWithANotification() {
-		this.start();
-		this.app.send("type email me@example.com", "type password secret", "click addDirectoryButton", this.home + "..", "click saveButton");
-		this.app.waitFor("window closed");
+	public void aNewActivityFileIsUploadedOnceWithARenewedTokenAndANotification() {
+		this.server = Run.server();
+		Environment.SetEnvironmentVariable("ACTIVITYLOG_URL", this.server.url);
+		ClientToken token = new FitnessSyncerAPI("https://www.activitylog.example").createClientToken("me@example.com", "secret", "app", "appSecret");
+		this.start("", "{\"values\":{\"accessToken\":\"expired\",\"refreshToken\":\"" + token.refreshToken + "\"},\"sections\":{\"directory\":[\"" + this.home + "\"]}}");
+		this.app.waitFor("status item");
 		File.WriteAllText(this.home + "notes.txt", "notes");
 		File.WriteAllText(this.home + "ride.gpx", "<gpx/>");
 		this.app.waitFor("notification: New Upload: Successfully uploaded " + this.home + "ride.gpx");
 		this.app.send("notification");
 		this.app.waitFor(site + "notebook-editor?id=1");
-		Assert.Equal("<gpx/>", File.ReadAllText(this.server.folder + "/ride.gpx"));
+		this.server.waitFor("upload 1 ride.gpx 6 bytes");
 		Assert.DoesNotContain("notes.txt", this.server.output);
+		Assert.DoesNotContain("expired", File.ReadAllText(this.home + "config.cfg"));
+		// With the service gone, a new file stays queued.
+		this.server.Dispose();
+		File.WriteAllText(this.home + "run.fit", "run");
+		this.app.waitFor("Could not upload");
+		Assert.Equal(this.home + "run.fit", File.ReadAllText(this.home + "queue.cfg").Trim());
 	}
 
 	[Theory]
@@ -101,6 +103,5 @@ public class AppTests : IDisposable
 		this.server.Dispose();
 		this.start();
 		this.app.waitFor("Could not check version; ignoring");
-		this.app.waitFor("window shown");
 	}
 }

@@ -1,33 +1,26 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using Xunit;
 
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
-// A program of the repository started as the README starts it, its printed lines gathered.
+// A program of the repository started as the README starts it, its printed lines read in order.
 public class Run : IDisposable
 {
 	public string folder = Directory.CreateTempSubdirectory().FullName;
 	public string url;
-	private Process process = new Process();
-	private List<string> lines = new List<string>();
-	private int shows;
+	public string output = "";
+	private Process process;
 
 	public Run(string program, string arguments, params (string, string)[] environment) {
-		string output = AppContext.BaseDirectory.Replace("tests/bin", Path.GetDirectoryName(program) + "/bin");
-		this.process.StartInfo = new ProcessStartInfo("dotnet", output + Path.GetFileName(program) + ".dll " + arguments.Replace("FOLDER", this.folder));
-		this.process.StartInfo.RedirectStandardInput = this.process.StartInfo.RedirectStandardOutput = true;
+		string path = AppContext.BaseDirectory.Replace("tests/bin", Path.GetDirectoryName(program) + "/bin") + Path.GetFileName(program);
+		ProcessStartInfo start = new ProcessStartInfo("dotnet", path + ".dll " + arguments.Replace("FOLDER", this.folder));
+		start.RedirectStandardInput = start.RedirectStandardOutput = true;
 		foreach ((string name, string value) in environment) {
-			this.process.StartInfo.Environment[name] = value;
+			start.Environment[name] = value;
 		}
-		this.process.OutputDataReceived += (sender, e) => {
-			lock (this.lines) {
-				this.lines.Add(e.Data ?? "(exited)");
-				Monitor.PulseAll(this.lines);
-			}
-		};
-		this.process.Start();
-		this.process.BeginOutputReadLine();
+		this.process = Process.Start(start);
+		// A program that hangs is ended, so that the line awaited never comes.
+		Task.Delay(TimeSpan.FromMinutes(5)).ContinueWith(task => this.Dispose());
 	}
 
 	// The server stand-in on a free port of 127.0.0.1, with an account, storing in its folder.
@@ -44,26 +37,24 @@ public class Run : IDisposable
 
 	public void send(params string[] lines) => this.process.StandardInput.Write(string.Join("\n", lines) + "\n");
 
-	// The nth line that contains text; it fails when the program ends without it.
-	public string waitFor(string text, int nth = 1) {
-		lock (this.lines) {
-			while (this.lines.Count(line => line.Contains(text)) < nth) {
-				if (this.lines.Contains("(exited)") || !Monitor.Wait(this.lines, 60000)) {
-					throw new Exception("no line with " + text + " in:\n" + this.output);
-				}
+	// Reads on to the first line that contains text; it fails when the program ends first.
+	public string waitFor(string text) {
+		while (true) {
+			string line = this.process.StandardOutput.ReadLine() ?? "(exited)";
+			this.output += line + "\n";
+			if (line.Contains(text)) {
+				return line;
 			}
-			return this.lines.Where(line => line.Contains(text)).ElementAt(nth - 1);
+			Assert.NotEqual("(exited)", line);
 		}
 	}
 
-	// An outlet's state, as the command show prints it.
-	public string show(string outlet) {
+	// Every outlet's state, as the command show prints it; cancelButton is the last outlet.
+	public string show() {
+		int start = this.output.Length;
 		this.send("show");
-		return this.waitFor(outlet + ": ", ++this.shows);
-	}
-
-	public string output {
-		get { lock (this.lines) return string.Join("\n", this.lines); }
+		this.waitFor("cancelButton: ");
+		return this.output.Substring(start);
 	}
 
 	public void Dispose() => this.process.Kill(true);
