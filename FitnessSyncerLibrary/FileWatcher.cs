@@ -3,10 +3,8 @@ using System.IO;
 
 namespace FitnessSyncerLibrary
 {
-	/// <summary>
-	/// Hands each file created, changed or renamed under path, subfolders included, whose extension
-	/// is listed, to the uploader.
-	/// </summary>
+	// Hands each file created, changed or renamed under path, subfolders included, whose extension
+	// is listed, to the uploader.
 	public class FileWatcher
 	{
 		private FileSystemWatcher watcher;

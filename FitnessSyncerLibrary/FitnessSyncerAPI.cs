@@ -31,9 +31,7 @@ namespace FitnessSyncerLibrary
 			string response = WebServiceQuery.makeRequest(HttpMethod.Post, this.baseUrl + "/api/oauth/token", new FormUrlEncodedContent(form), null);
 			Dictionary<string, string> answer = JsonConvert.DeserializeObject<Dictionary<string, string>>(response);
 			ClientToken token = new ClientToken(answer["access_token"], answer["refresh_token"]);
-			if (this.tokenChanged != null) {
-				this.tokenChanged(token);
-			}
+			this.tokenChanged?.Invoke(token);
 			return token;
 		}
 	}

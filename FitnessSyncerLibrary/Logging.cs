@@ -6,9 +6,7 @@ namespace FitnessSyncerLibrary
 {
 	public static class Logging
 	{
-		/// <summary>
-		/// Adds the log file path + name + ".log" beside the appenders already configured.
-		/// </summary>
+		// Adds the log file path + name + ".log" beside the appenders already configured.
 		public static void initialize(string path, string name) {
 			FileAppender appender = new FileAppender();
 			appender.File = path + name + ".log";

@@ -1,8 +1,6 @@
 namespace FitnessSyncerLibrary
 {
-	/// <summary>
-	/// Renews a ClientToken with its refresh token; the api raises tokenChanged with the new one.
-	/// </summary>
+	// Renews a ClientToken with its refresh token; the api raises tokenChanged with the new one.
 	public class RefreshToken
 	{
 		private FitnessSyncerAPI api;

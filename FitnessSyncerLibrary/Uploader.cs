@@ -11,10 +11,7 @@ namespace FitnessSyncerLibrary
 {
 	public delegate void UploadedFile(string file, string uploadId);
 
-	/// <summary>
-	/// Sends the queued files one at a time on a background thread. The queue file holds, a path a
-	/// line, what is still to send, and is read back when the uploader is made.
-	/// </summary>
+	// Sends the queued files one at a time on a background thread; the queue file holds them, a line each.
 	public class Uploader
 	{
 		private static ILog log = LogManager.GetLogger("com.fitnesssyncer");
@@ -79,9 +76,7 @@ namespace FitnessSyncerLibrary
 						this.queue.Remove(file);
 						this.saveQueue();
 					}
-					if (this.uploadedFile != null) {
-						this.uploadedFile(file, uploadId);
-					}
+					this.uploadedFile?.Invoke(file, uploadId);
 				} catch (Exception e) {
 					// The file stays queued; it is tried again after a minute or when another file comes.
 					log.Warn("Could not upload " + file, e);

@@ -5,10 +5,8 @@ using System.Net.Http.Headers;
 
 namespace FitnessSyncerLibrary
 {
-	/// <summary>
-	/// Every request of the library goes through here. The setting ACTIVITYLOG_URL, when set, replaces
-	/// the scheme, host and port of each request URL.
-	/// </summary>
+	// Every request of the library goes through here. The setting ACTIVITYLOG_URL, when set, replaces
+	// the scheme, host and port of each request URL.
 	public static class WebServiceQuery
 	{
 		private static HttpClient client = new HttpClient();

@@ -4,9 +4,7 @@ using Newtonsoft.Json;
 
 namespace FitnessSyncerUploaderMac
 {
-	/// <summary>
-	/// config.cfg in MainClass.getDefaultPath(), as JSON: values by key, and sections, each a list.
-	/// </summary>
+	// config.cfg in MainClass.getDefaultPath(), as JSON: values by key, and sections, each a list.
 	public class Config
 	{
 		private string file = MainClass.getDefaultPath () + "config.cfg";
@@ -24,8 +22,7 @@ namespace FitnessSyncerUploaderMac
 		}
 
 		public string get(string key, string defaultValue) {
-			string value;
-			return this.values.TryGetValue (key, out value) ? value : defaultValue;
+			return this.values.GetValueOrDefault (key, defaultValue);
 		}
 
 		public void set(string key, string value) {
@@ -33,13 +30,10 @@ namespace FitnessSyncerUploaderMac
 		}
 
 		public List<string> getSection(string name) {
-			List<string> items;
-			return this.sections.TryGetValue (name, out items) ? items : new List<string> ();
+			return this.sections.GetValueOrDefault (name, new List<string> ());
 		}
 
-		/// <summary>
-		/// Keeps a copy, as callers may hand over a live list that changes later.
-		/// </summary>
+		// Keeps a copy, as callers may hand over a live list that changes later.
 		public void setSection(string name, List<string> items) {
 			this.sections[name] = new List<string> (items);
 		}

@@ -6,14 +6,13 @@ using Xunit;
 // A program of the repository started as the README starts it, its printed lines read in order.
 public class Run : IDisposable
 {
-	public string folder = Directory.CreateTempSubdirectory().FullName;
-	public string url;
+	public string folder, url;
 	public string output = "";
 	private Process process;
 
 	public Run(string program, string arguments, params (string, string)[] environment) {
 		string path = AppContext.BaseDirectory.Replace("tests/bin", Path.GetDirectoryName(program) + "/bin") + Path.GetFileName(program);
-		ProcessStartInfo start = new ProcessStartInfo("dotnet", path + ".dll " + arguments.Replace("FOLDER", this.folder));
+		ProcessStartInfo start = new ProcessStartInfo("dotnet", path + ".dll " + arguments);
 		start.RedirectStandardInput = start.RedirectStandardOutput = true;
 		foreach ((string name, string value) in environment) {
 			start.Environment[name] = value;
@@ -29,8 +28,9 @@ public class Run : IDisposable
 		probe.Start();
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
-		Run server = new Run("stubs/ActivityLogServer/ActivityLogServer", "--user me@example.com:secret --store FOLDER --port " + port + " " + arguments);
-		server.url = "http://127.0.0.1:" + port;
+		string store = Directory.CreateTempSubdirectory().FullName;
+		Run server = new Run("stubs/ActivityLogServer/ActivityLogServer", "--user me@example.com:secret --store " + store + " --port " + port + " " + arguments);
+		(server.folder, server.url) = (store, "http://127.0.0.1:" + port);
 		server.waitFor("listening");
 		return server;
 	}

@@ -21,7 +21,7 @@ public class NSCoder { }
 public class NSNotification : NSObject { }
 public class NSDate : NSObject
 {
-	public static NSDate Now => new NSDate { Title = DateTime.Now.ToString("u") };
+	public static NSDate Now => new NSDate();
 }
 
 public class NSObject : IDisposable
