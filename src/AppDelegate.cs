@@ -38,7 +38,7 @@ namespace FitnessSyncerUploaderMac
 		}
 
 		private void openUrl(string url) {
-			NSWorkspace sharedWorkspace = new NSWorkspace();
+			NSWorkspace sharedWorkspace = NSWorkspace.SharedWorkspace;
 			sharedWorkspace.OpenUrl(new NSUrl(url));
 		}
 

@@ -39,8 +39,8 @@ namespace FitnessSyncerUploaderMac
 		}
 
 		public void clear() {
-			// The table is not reloaded here; it refreshes on the next add or remove.
 			this.data.Clear();
+			this.table.ReloadData();
 		}
 
 		public override nint GetRowCount(NSTableView tableView)

@@ -89,7 +89,7 @@ namespace FitnessSyncerUploaderMac
 				openPanel.CanSelectHiddenExtension = true;
 				openPanel.BeginSheet(this.Window, delegate(nint result) {
 					if (result == 1) { // OK
-						directoryDataSource.addDirectory(openPanel.DirectoryUrl.Path);
+						directoryDataSource.addDirectory(openPanel.Url.Path);
 					}
 				});
 			};
@@ -134,7 +134,9 @@ namespace FitnessSyncerUploaderMac
 			// The status item takes notifyMenu here, so setMenu must be called before the nib
 			// loads.
 			this.notify = NSStatusBar.SystemStatusBar.CreateStatusItem(16);
-			this.notify.Image = NSImage.FromStream(File.OpenRead(NSBundle.MainBundle.ResourcePath + "/FitnessSyncer-16x16.icns"));
+			using (Stream icon = File.OpenRead(NSBundle.MainBundle.ResourcePath + "/FitnessSyncer-16x16.icns")) {
+				this.notify.Image = NSImage.FromStream(icon);
+			}
 			this.notify.Menu = notifyMenu;
 			this.notify.Title = "FitnessSyncer Uploader";
 			this.notify.ToolTip = "FitnessSyncer Uploader uploads your health and fitness items to the FitnessSyncer Notebook";
@@ -313,7 +315,7 @@ namespace FitnessSyncerUploaderMac
 		}
 
 		private void openUrl(string url) {
-			NSWorkspace sharedWorkspace = new NSWorkspace();
+			NSWorkspace sharedWorkspace = NSWorkspace.SharedWorkspace;
 			sharedWorkspace.OpenUrl(new NSUrl(url));
 		}
 

@@ -52,16 +52,21 @@ public class AppTests : IDisposable
 
 	[Fact]
 	public void foldersAreAddedAndRemovedAndCancelRefillsTheForm() {
-		this.start("", "{\"sections\":{\"directory\":[\"" + this.home + "\",\"/missing\"]}}");
+		string folder = Directory.CreateTempSubdirectory().FullName;
+		this.start("", "{\"sections\":{\"directory\":[\"" + folder + "\",\"/missing\"]}}");
 		this.app.send("click addDirectoryButton", "/tmp", "select directoryTable 1");
-		Assert.Contains("rows [" + this.home + ", /tmp], selected 1\naddDirectoryButton: Add… (enabled)\nremoveDirectoryButton: Remove (enabled)", this.app.show());
+		Assert.Contains("rows [" + folder + ", /tmp], selected 1\naddDirectoryButton: Add… (enabled)\nremoveDirectoryButton: Remove (enabled)", this.app.show());
 		this.app.send("click removeDirectoryButton");
-		Assert.Contains("rows [" + this.home + "], selected -1\naddDirectoryButton: Add… (enabled)\nremoveDirectoryButton: Remove (disabled)", this.app.show());
+		Assert.Contains("rows [" + folder + "], selected -1\naddDirectoryButton: Add… (enabled)\nremoveDirectoryButton: Remove (disabled)", this.app.show());
 		this.app.send("click directoryTable 0");
 		Assert.Contains("Remove (enabled)", this.app.show());
 		this.app.send("click removeDirectoryButton", "click cancelButton");
 		Assert.Contains("window closed", this.app.show());
-		Assert.Contains("rows [" + this.home + "]", this.app.show());
+		Assert.Contains("rows [" + folder + "]", this.app.show());
+		// A watched folder deleted since is dropped from the table too.
+		Directory.Delete(folder);
+		this.app.send("click openConfig", "click cancelButton");
+		Assert.Contains("rows []", this.app.show());
 	}
 
 	[Fact]
