@@ -28,18 +28,12 @@ namespace FitnessSyncerUploaderMac
 			};
 			openConfig.Activated += (sender, e) => {
 				// ShowWindow gets the sender only when it is an NSObject, otherwise null.
-				NSObject sender2 = null;
-				if (sender is NSObject)
-				{
-					sender2 = (NSObject)sender;
-				}
-				this.mainWindowController.ShowWindow(sender2);
+				this.mainWindowController.ShowWindow(sender as NSObject);
 			};
 		}
 
 		private void openUrl(string url) {
-			NSWorkspace sharedWorkspace = NSWorkspace.SharedWorkspace;
-			sharedWorkspace.OpenUrl(new NSUrl(url));
+			NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(url));
 		}
 
 		[Outlet]

@@ -50,8 +50,7 @@ namespace FitnessSyncerUploaderMac
 
 		public override NSObject GetObjectValue(NSTableView tableView, NSTableColumn tableColumn, nint row)
 		{
-			string value = data[(int)row];
-			return new NSString(value);
+			return new NSString(data[(int)row]);
 		}
 	}
 }

@@ -28,10 +28,9 @@ namespace FitnessSyncerUploaderMac
 			log.Info ("All Rights Reserved.");
 			log.Info (string.Empty);
 			log.Info ("Using " + path + " for config");
-			AppDomain currentDomain = AppDomain.CurrentDomain;
 			// Registered before NSApplication.Main, which does not return while the app runs.
 			// Unhandled exceptions are logged only.
-			currentDomain.UnhandledException += new UnhandledExceptionEventHandler(unhandledExceptionHandler);
+			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(unhandledExceptionHandler);
 			NSApplication.Main (args);
 		}
 

@@ -112,8 +112,7 @@ namespace FitnessSyncerUploaderMac
 			directoryTable.Activated += (sender, e) => {
 				// A double-click selects the clicked row, and the button's state then follows the
 				// selection.
-				nint row = directoryTable.ClickedRow;
-				directoryTable.SelectRow(row, false);
+				directoryTable.SelectRow(directoryTable.ClickedRow, false);
 				removeDirectoryButton.Enabled = directoryTable.SelectedRow != -1;
 			};
 			directoryTable.SelectionIsChanging += delegate(object sender, EventArgs e) {
@@ -315,8 +314,7 @@ namespace FitnessSyncerUploaderMac
 		}
 
 		private void openUrl(string url) {
-			NSWorkspace sharedWorkspace = NSWorkspace.SharedWorkspace;
-			sharedWorkspace.OpenUrl(new NSUrl(url));
+			NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(url));
 		}
 
 		public void showMessageBox(string message, string title) {
