@@ -88,7 +88,7 @@ namespace FitnessSyncerUploaderMac
 				openPanel.CanHide = false;
 				openPanel.CanSelectHiddenExtension = true;
 				openPanel.BeginSheet(this.Window, delegate(nint result) {
-					if (result == 1) { // OK
+					if (result == (long)NSModalResponse.OK) {
 						directoryDataSource.addDirectory(openPanel.Url.Path);
 					}
 				});
