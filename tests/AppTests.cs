@@ -1,7 +1,7 @@
 using FitnessSyncerLibrary;
 using Xunit;
 
-// The jobs, each run as the README starts the program, standard input standing for the user.
+// What the program does, each run as the README starts it, standard input standing for the user.
 public class AppTests : IDisposable
 {
 	private const string site = "open https://www.activitylog.example/", tint = "background 0.937 0.804 0.722 1";

@@ -71,10 +71,7 @@ public class NSUserNotification : NSObject
 	public NSDate DeliveryDate;
 }
 
-public class UNCDidActivateNotificationEventArgs : EventArgs
-{
-	public NSUserNotification Notification;
-}
+public class UNCDidActivateNotificationEventArgs : EventArgs { }
 
 // Prints each notification delivered; the command "notification" clicks the last one.
 public class NSUserNotificationCenter : NSObject
@@ -82,12 +79,10 @@ public class NSUserNotificationCenter : NSObject
 	public static NSUserNotificationCenter DefaultUserNotificationCenter = new NSUserNotificationCenter();
 	public event EventHandler<UNCDidActivateNotificationEventArgs> DidActivateNotification;
 	public Func<NSUserNotificationCenter, NSUserNotification, bool> ShouldPresentNotification;
-	private NSUserNotification last;
 
 	public void ScheduleNotification(NSUserNotification notification) {
-		this.last = notification;
 		Console.WriteLine("notification: " + notification.Title + ": " + notification.InformativeText);
 	}
 
-	internal void activate() => this.DidActivateNotification?.Invoke(this, new UNCDidActivateNotificationEventArgs { Notification = this.last });
+	internal void activate() => this.DidActivateNotification?.Invoke(this, new UNCDidActivateNotificationEventArgs());
 }
